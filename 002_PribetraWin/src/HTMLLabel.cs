@@ -2755,6 +2755,9 @@ namespace Pribetra.Win
             ForceNewFragments(localText);
             // Parser errors are exposed through Errors.
             this.errors = _text.Errors;
+            // Glow images are started in the background as soon as the fragments exist, so they
+            // may be ready by the first paint, and the blur queue exists before any layout below.
+            CreateBlurImages();
             if (AutoSize)
             {
                 // A control created with zero width or height gets a 1x1 size when there is
@@ -2776,9 +2779,6 @@ namespace Pribetra.Win
                 }
             }
             AdjustSize();
-            // Glow images are started in the background as soon as the fragments exist, so they
-            // may be ready by the first paint.
-            CreateBlurImages();
             Invalidate();
         }
 

@@ -9,6 +9,7 @@ namespace Pribetra.Win
 		Right,
 		Top,
 		Middle,
-		Bottom
+		Bottom,
+		None
 	}
 }

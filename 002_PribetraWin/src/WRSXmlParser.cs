@@ -1146,7 +1146,7 @@ namespace Pribetra.Win
 										{
 											// An explicit value overrides the number for this item
 											// only; the list counter is not changed.
-											tf.ListIndex = attr_value;
+											tf.ListIndex = newTF.ListIndex = attr_value;
 										}
 									}
 								}
