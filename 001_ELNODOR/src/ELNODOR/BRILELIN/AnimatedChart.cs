@@ -54,7 +54,7 @@ namespace ELNODOR.BRILELIN
                 (!e.ClipRectangle.Contains(animationClip2nd) && this.ClientRectangle.Contains(animationClip2nd) ||
                 !e.ClipRectangle.Contains(lastDrawRect2nd) && this.ClientRectangle.Contains(lastDrawRect2nd)) ||
                 !(this.Size.Equals(ctrlSizeLastPaint))||   // If the screen has got smaller we must do a full redraw. 
-                e.ClipRectangle.Equals(this.ClientRectangle)   // If we're required to redraw everything
+                e.ClipRectangle.Contains(this.ClientRectangle)   // If we're required to redraw everything
                 ) {
 
                 // If something on the screen has changed and we need to redraw we'll take a backup

@@ -8,7 +8,7 @@ using System.IO;
 using System.Xml.Serialization;
 using AMS.Profile;
 using ZedGraph;
-using EISdataLogic;
+using static ELNODOR.BRILELIN.EISdataLogic;
 
 namespace ELNODOR.BRILELIN
 {
@@ -268,8 +268,9 @@ namespace ELNODOR.BRILELIN
             // if this program was loaded with a file on the command line
             if (fileToLoad.Length > 0)
             {
-                // An .ECA file is loaded as engine settings and stops the saved default config
-                // from replacing it below. An .XML file is loaded as a recording.
+                // An .ECA file is loaded as engine settings, an .XML file as a recording with its
+                // own engine settings; either stops the saved default config from replacing them
+                // below.
                 if (fileToLoad.ToUpper().EndsWith(".ECA"))
                 {
                     LoadParams(fileToLoad);
@@ -278,6 +279,7 @@ namespace ELNODOR.BRILELIN
                 else if (fileToLoad.ToUpper().EndsWith(".XML"))
                 {
                     this.FileLoad(fileToLoad, false);
+                    bLoadedFromCommandLine = true;
                 }
             }
 
@@ -1351,6 +1353,7 @@ namespace ELNODOR.BRILELIN
             this.SizeChanged += new System.EventHandler(this.frmEIS_SizeChanged);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.frmEIS_Closing);
             this.Resize += new System.EventHandler(this.frmEIS_Resize);
+            this.Move += new System.EventHandler(this.frmEIS_Resize);
             ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel2)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBDCMiddle)).EndInit();
@@ -2591,6 +2594,27 @@ namespace ELNODOR.BRILELIN
             IsShowY2AxisGridlines = !((ToolStripMenuItem)sender).Checked;
             chart.GraphPane.Y2Axis.MajorGrid.IsVisible = this.IsShowY2AxisGridlines;
             chart.Refresh();
+        }
+
+        private string chart_PointValueEvent(ZedGraphControl sender, GraphPane pane, CurveItem curve, int iPt)
+        {
+            // The tool tip of "Show Point Values": the X value as charted, then the pressure, or
+            // the auxiliary value in its own units for the Y2 curves.
+            PointPair pt = curve[iPt];
+            string szX;
+            if (menuPA.Checked)
+            {
+                szX = "Crank Angle " + pt.X.ToString("F0") + " degrees";
+            }
+            else
+            {
+                szX = "Volume " + pt.X.ToString("F1") + " cm" + (char)179;
+            }
+            if (curve.IsY2Axis)
+            {
+                return szX + ", " + engData.SecondaryDesc + " " + pt.Y.ToString("F1") + " " + engData.SecondaryUnits;
+            }
+            return szX + ", Pressure " + pt.Y.ToString("F1") + " bar";
         }
 
         private void AssignChartTitle_Click(object sender, EventArgs e)
