@@ -186,8 +186,8 @@ public class PribetraWinLabelTests
             label.Up(link);
             Assert.Equal(new string[] { "http://one/" }, clicked);
 
-            label.Move(link);
-            label.Move(PribetraWinDraw.Centre(label, "titled"));
+            label.MoveMouseTo(link);
+            label.MoveMouseTo(PribetraWinDraw.Centre(label, "titled"));
             Assert.Equal(new string[] { "link|http://one/", "titled|" }, entered);
             Assert.Equal(new string[] { "a tip" }, tips);
             Assert.Equal("http://one/", label.GetHtmlBlockAtPosition((int)link.X, (int)link.Y).Hyperlink.HRef);
@@ -262,7 +262,7 @@ public class PribetraWinLabelTests
             OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, (int)p.X, (int)p.Y, 0));
         }
 
-        internal void Move(PointF p)
+        internal void MoveMouseTo(PointF p)
         {
             OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, (int)p.X, (int)p.Y, 0));
         }

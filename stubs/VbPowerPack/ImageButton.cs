@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace VbPowerPack
 {
-    public class ImageButton : TQRepeatControl, IButtonControl
+    public class ImageButton : TQRepeatControl
     {
         private Image normalImage;
         private Image hoverImage;
@@ -63,18 +63,6 @@ namespace VbPowerPack
             set { dialogResult = value; }
         }
 
-        public void NotifyDefault(bool value)
-        {
-        }
-
-        public void PerformClick()
-        {
-            if (CanSelect)
-            {
-                OnClick(EventArgs.Empty);
-            }
-        }
-
         protected override void OnClick(EventArgs e)
         {
             Form form = FindForm();
@@ -90,7 +78,7 @@ namespace VbPowerPack
             base.OnKeyUp(e);
             if (e.KeyCode == Keys.Space || e.KeyCode == Keys.Enter)
             {
-                PerformClick();
+                OnClick(EventArgs.Empty);
             }
         }
 

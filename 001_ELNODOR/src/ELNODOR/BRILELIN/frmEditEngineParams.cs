@@ -337,7 +337,7 @@ namespace ELNODOR.BRILELIN
             this.btnOK.Size = new System.Drawing.Size(76, 24);
             this.btnOK.TabIndex = 25;
             this.btnOK.Text = "OK";
-            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+            this.btnOK.Click += new System.EventHandler(this.ApplyChanges_Click);
             // 
             // btnSave
             // 
@@ -347,7 +347,7 @@ namespace ELNODOR.BRILELIN
             this.btnSave.Size = new System.Drawing.Size(76, 24);
             this.btnSave.TabIndex = 26;
             this.btnSave.Text = "Save";
-            this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
+            this.btnSave.Click += new System.EventHandler(this.ApplyChanges_Click);
             // 
             // btnCancel
             // 
@@ -414,17 +414,10 @@ namespace ELNODOR.BRILELIN
             lblMultiplier.Text = amp.multiplier;
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
-        {
-            ApplyChanges();
-        }
-
-        private void btnSave_Click(object sender, EventArgs e)
-        {
-            ApplyChanges();
-        }
-
-        private void ApplyChanges()
+        /// <summary>
+        /// OK and Save both apply the values; the caller saves them after Save.
+        /// </summary>
+        private void ApplyChanges_Click(object sender, EventArgs e)
         {
             engineParams.Description = txtDescription.Text;
             engineParams.EngType = (EngineType)cmbEngType.SelectedIndex;
