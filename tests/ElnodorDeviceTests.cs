@@ -94,11 +94,13 @@ namespace Tests
             Call(f, "CommandConnect_Click", null, EventArgs.Empty);
         }
 
-        static void AuxiliaryInputOn(frmEIS f)
+        static void AuxiliaryInputOn(frmEIS f, decimal multiplier = 1, decimal offset = 0)
         {
             Answer(d =>
             {
                 Get<CheckBox>(d, "chkSample").Checked = true;
+                Get<NumericUpDown>(d, "numMultiplier").Value = multiplier;
+                Get<NumericUpDown>(d, "numOffset").Value = offset;
                 Click(d, "OK");
             });
             Call(f, "commandCalibrate_Click", null, EventArgs.Empty);
@@ -168,13 +170,14 @@ namespace Tests
             WithEngine(f =>
             {
                 Connect(f);
-                AuxiliaryInputOn(f);
+                // Shown as (volts + offset) x multiplier.
+                AuxiliaryInputOn(f, 2, 0.5m);
                 // The short form carries no auxiliary counts: these values come only in the long one.
                 PointPairList aux = Get<PointPairList>(f, "secondaryPPL1");
-                Until(() => aux.Count == 360 && Math.Abs(aux[100].Y - AuxVolts(0, 100)) < 0.001, "the auxiliary curve");
+                Until(() => aux.Count == 360 && Math.Abs(aux[100].Y - (AuxVolts(0, 100) + 0.5) * 2) < 0.001, "the auxiliary curve");
                 Call(f, "commandRecord_Click", null, EventArgs.Empty);
                 Until(() => Status(f) == Captured, "five cycles");
-                Assert.Equal(AuxVolts(0, 0).ToString("F1"), Text(f, "lblSecondary"));
+                Assert.Equal(((AuxVolts(0, 0) + 0.5) * 2).ToString("F1"), Text(f, "lblSecondary"));
             }, Line(0, 60000, true));
         }
 

@@ -498,14 +498,13 @@ namespace ELNODOR.BRILELIN
             }
 
             /// <summary>
-            /// The multiplier is applied when the value is stored, so Voltage holds scaled values.
-            /// SecondaryOffset is not applied here.
+            /// Voltage holds the volts as read; SecondaryOffset and SecondaryMultiplier are applied when drawn.
             /// </summary>
             public void AddEngineDataReading(int iRevInCycle, int iCycleNumber, int index, float Pressure, float Secondary)
             {
                 AnglePressureVoltage tmp = cycles[iCycleNumber].Revs[iRevInCycle].Readings[index];
                 tmp.Pressure = Pressure;
-                tmp.Voltage = Secondary * secondaryMultiplier;
+                tmp.Voltage = Secondary;
             }
 
             public void GetEngineDataReading(int iRevInCycle, int iCycle, int index, out float Pressure, out float Volume, out float Secondary)
