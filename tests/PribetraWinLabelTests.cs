@@ -15,7 +15,7 @@ public class PribetraWinLabelTests
     {
         using (HTMLLabel label = new HTMLLabel())
         {
-            label.Text = "plain <font color=\"#FF0000\">red</font> <u>under</u> <a href=\"http://a/\">link</a> <font bgcolor=\"#00FF00\">back</font> <s>gone</s>";
+            label.Text = "plain <font color=\"#FF0000\">red</font> <u>under</u> <a href=\"http://a/\">link</a> <font bgcolor=\"#00FF00\">back</font> <s>gone</s> <font color=\"#00F\">blue</font>";
             using (Bitmap bmp = PribetraWinDraw.Render(label))
             {
                 Assert.True(PribetraWinDraw.Count(bmp, PribetraWinDraw.Bounds(label, "red"), c => c.R > 200 && c.G < 90 && c.B < 90) > 5);
@@ -25,6 +25,8 @@ public class PribetraWinLabelTests
                 Assert.True(PribetraWinDraw.HasLine(bmp, PribetraWinDraw.Bounds(label, "gone")));
                 Assert.True(PribetraWinDraw.Count(bmp, PribetraWinDraw.Bounds(label, "link"), c => c.B > 200 && c.R < 90 && c.G < 90) > 5);
                 Assert.True(PribetraWinDraw.HasLine(bmp, PribetraWinDraw.Bounds(label, "link")));
+                // "#RGB" is short for "#RRGGBB".
+                Assert.True(PribetraWinDraw.Count(bmp, PribetraWinDraw.Bounds(label, "blue"), c => c.B > 200 && c.R < 90 && c.G < 90) > 5);
                 RectangleF back = PribetraWinDraw.Bounds(label, "back");
                 Assert.True(PribetraWinDraw.Count(bmp, back, c => c.ToArgb() == Color.Lime.ToArgb()) > back.Width * back.Height / 2);
             }

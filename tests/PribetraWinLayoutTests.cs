@@ -58,6 +58,13 @@ public class PribetraWinLayoutTests
                 Assert.All(lines, ld => Assert.True(ld.width <= ld.MaxWidth));
                 Assert.Equal("Supercalifragilisticexpialidocious", Words(lines.SelectMany(ld => ld.fragments)));
             }
+
+            // Preformatted text keeps its lines, the last one too when a break ends it.
+            label.Text = "<xmp>one two\r\nthree\r\n</xmp>";
+            using (Graphics g = LayOut(label, 200, 200, bmp))
+            {
+                Assert.Equal(new string[] { "one two", "three", "" }, Lines(label).Select(ld => Words(ld.fragments)).ToArray());
+            }
         }
     }
 
@@ -200,6 +207,18 @@ public class PribetraWinLayoutTests
     [Fact]
     public void TheBlurQueueBlursEveryJobAndAlwaysCompletes()
     {
+        // The last release ends the workers even while the queue is paused.
+        BlurTaskQueue paused = BlurTaskQueue.Instance;
+        paused.Pause();
+        Thread releasing = new Thread(BlurTaskQueue.Release) { IsBackground = true };
+        releasing.Start();
+        bool released = releasing.Join(5000);
+        if (!released)
+        {
+            paused.Resume();
+        }
+        Assert.True(released);
+
         BlurTaskQueue queue = BlurTaskQueue.Instance;
         try
         {

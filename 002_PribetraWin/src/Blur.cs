@@ -116,8 +116,7 @@ namespace Pribetra.Win
 		/// <summary>
 		/// Parses "Enabled, Color, Radius, X, Y" split on the culture's list separator. Blank text
 		/// returns null. Missing trailing fields keep their defaults of Yellow, radius 3 and
-		/// offsets 0, and text with no separator yields all defaults with Enabled false. Bad bool
-		/// or int text throws FormatException.
+		/// offsets 0. Bad bool or int text throws FormatException.
 		/// </summary>
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
 		{
@@ -145,6 +144,8 @@ namespace Pribetra.Win
 					// Only the first character of the list separator is used, for example ',' or
 					// ';' depending on the culture.
 					char sep = culture.TextInfo.ListSeparator[0];
+					// A closing separator lets the last field given be read like the others.
+					str1 += sep;
 					string fixed1;
                     Color bc = Color.Yellow;
 					bool enable = false;
@@ -198,9 +199,13 @@ namespace Pribetra.Win
 									offsetX = int.Parse(p3);
 
 									idx++;
-									// Y takes everything after the fourth separator.
-									string p4 = fixed1.Substring(idx);
-									offsetY = int.Parse(p4);
+									// Y takes everything after the fourth separator but the closing ones;
+									// with four fields nothing is left and Y keeps its default.
+									string p4 = fixed1.Substring(idx).TrimEnd(sep);
+									if (p4.Length > 0)
+									{
+										offsetY = int.Parse(p4);
+									}
 								}
 							}
 						}

@@ -48,6 +48,7 @@ namespace Pribetra.Win
             bp.GDIplus = this.GDIplus;
             bp.DPIx = this.DPIx;
             bp.DPIy = this.DPIy;
+            bp.Hinting = this.Hinting;
             return bp;
         }
         /// <summary>

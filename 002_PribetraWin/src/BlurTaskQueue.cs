@@ -65,6 +65,11 @@ namespace Pribetra.Win
 				if (refCount == 0)
 				{
                     instance = null;
+                    // Paused workers take no items, the exit items included.
+                    lock (locker)
+                    {
+                        paused = false;
+                    }
 					int i;
                     for (i = 0; i < BlurTaskQueue.threadCount; i++)
 					{

@@ -593,9 +593,9 @@ namespace Pribetra.Win
 						
 							if ( endIndex > -1 )
 							{
-								// A CR that is the last character, or that directly follows the
-								// previous break, gives no break fragment and is skipped.
-								if ( ( endIndex < ( nodeText.Length - 1 ) ) && endIndex != ( startIndex ) )
+								// A CR that directly follows the previous break gives no break
+								// fragment and is skipped.
+								if ( endIndex != ( startIndex ) )
 								{
 									WrapNodeText(nodeText.Substring( startIndex, endIndex - startIndex), _text, false );
 									tf = new TextFragment( tf );
@@ -1702,8 +1702,13 @@ namespace Pribetra.Win
 			{
 				try
 				{
-					// parse everything after the number sign
-					int bgColor = Int32.Parse( xhtmlColor.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture );
+					// parse everything after the number sign, with each digit of "#RGB" doubled
+					string hex = xhtmlColor.Substring(1);
+					if ( hex.Length == 3 )
+					{
+						hex = new string( new char[] { hex[0], hex[0], hex[1], hex[1], hex[2], hex[2] } );
+					}
+					int bgColor = Int32.Parse( hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture );
 
 					// 0x00FF0000 is the mask for byte 2 (the red value)
 					byte red = (byte)((bgColor & 0x00FF0000)/0x10000);
