@@ -95,6 +95,16 @@ namespace Tests
             string file = Recording("open.xml");
             // The command line's recording keeps its own engine, unlike the default config's.
             Run(file, f => ShowsRecording(f, file));
+            // One that does not load is reported and opens nothing: the default config loads.
+            string broken = Path.Combine(Folder, "data", "broken.xml");
+            File.WriteAllText(broken, "<EISData><broken");
+            Answer(d => Click(d, "OK"));
+            Run(broken, f =>
+            {
+                Assert.False(Get<Control>(f, "panelPlayer").Visible);
+                Assert.DoesNotContain("broken", f.Text);
+                Assert.Equal("Engine: Default 4 Stroke", Get<StatusBarPanel>(f, "statusBarPanel2").Text);
+            });
             Run("", f =>
             {
                 Recent(f, 1).PerformClick();

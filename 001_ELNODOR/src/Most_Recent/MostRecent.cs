@@ -44,8 +44,8 @@ namespace Most_Recent
             subKeyName = $"\\{formType}";
             // Read values from the Windows Registry.
             string SubKey1 = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
-            RegistryKey AppKey = Registry.CurrentUser.OpenSubKey(SubKey1);
-            RegistryKey AppRecent = Registry.CurrentUser.OpenSubKey(SubKey1 + subKeyName);
+            using RegistryKey AppKey = Registry.CurrentUser.OpenSubKey(SubKey1);
+            using RegistryKey AppRecent = Registry.CurrentUser.OpenSubKey(SubKey1 + subKeyName);
 
             if (AppKey != null) {
                 if (AppKey.GetValue("MaxCount") != null) {
@@ -101,10 +101,10 @@ namespace Most_Recent
             // Save modifications to the Windows Registry.
             try {
                 string SubKey1 = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
-                RegistryKey AppKey = Registry.CurrentUser.CreateSubKey(SubKey1);
+                using RegistryKey AppKey = Registry.CurrentUser.CreateSubKey(SubKey1);
                 // CreateSubKey opens the key when it exists, so repeated saves overwrite in place.
                 // Entries beyond the new Count are left behind but are never read.
-                RegistryKey AppRecent = Registry.CurrentUser.CreateSubKey($"{SubKey1}{subKeyName}");
+                using RegistryKey AppRecent = Registry.CurrentUser.CreateSubKey($"{SubKey1}{subKeyName}");
                 AppKey.SetValue("MaxCount", mxCount);
                 AppRecent.SetValue("Current", FileList.Count);
 

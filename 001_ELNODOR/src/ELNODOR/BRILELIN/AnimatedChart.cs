@@ -59,6 +59,7 @@ namespace ELNODOR.BRILELIN
 
                 // If something on the screen has changed and we need to redraw we'll take a backup
                 // so that we can erase the animation later.
+                backupImage?.Dispose();
                 backupImage = new Bitmap(base.Width, base.Height, e.Graphics);
                 Graphics gforbackup = Graphics.FromImage(backupImage);
                 PaintEventArgs newargs = new(gforbackup, new Rectangle(0, 0, base.Width, base.Height));
@@ -134,6 +135,10 @@ namespace ELNODOR.BRILELIN
         public void SetAnimationPoint(PointPair pp)
         {
             animating = true;
+            // The second marker is dropped, so its old spot is repainted too.
+            if (animating2nd && this.ClientRectangle.Contains(lastDrawRect2nd)) {
+                this.Invalidate(lastDrawRect2nd);
+            }
             animating2nd = false;
             ptPair = pp;
             // 13 seems the minimum to get a clean redraw.

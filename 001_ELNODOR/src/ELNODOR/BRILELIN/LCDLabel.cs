@@ -34,14 +34,14 @@ namespace ELNODOR.BRILELIN
                     str.Read(m, 0, (int)str.Length);
 
                     // AddMemoryFont takes unmanaged memory, so the bytes are copied into a
-                    // CoTaskMem block first.
+                    // CoTaskMem block first. The collection reads the block as long as it draws
+                    // the font, so it is kept for the life of the program.
                     IntPtr pnt = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(m.Length);
 
                     System.Runtime.InteropServices.Marshal.Copy(m, 0, pnt, m.Length);
 
                     pfc.AddMemoryFont(pnt, m.Length);
                     str.Close();
-                    System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pnt);
                 }
             }
 
@@ -68,8 +68,8 @@ namespace ELNODOR.BRILELIN
         {
             e.Graphics.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
 
-            Brush b = new SolidBrush(Color.Black);
-            StringFormat s = new StringFormat();
+            using Brush b = new SolidBrush(Color.Black);
+            using StringFormat s = new StringFormat();
             s.Alignment = StringAlignment.Center;
             s.LineAlignment = StringAlignment.Center;
             // Uses the private font field rather than base.Font, since the Font property is

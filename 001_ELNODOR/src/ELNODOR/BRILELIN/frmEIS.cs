@@ -270,7 +270,7 @@ namespace ELNODOR.BRILELIN
             {
                 // An .ECA file is loaded as engine settings, an .XML file as a recording with its
                 // own engine settings; either stops the saved default config from replacing them
-                // below.
+                // below, the recording only once it has loaded.
                 if (fileToLoad.ToUpper().EndsWith(".ECA"))
                 {
                     LoadParams(fileToLoad);
@@ -279,7 +279,7 @@ namespace ELNODOR.BRILELIN
                 else if (fileToLoad.ToUpper().EndsWith(".XML"))
                 {
                     this.FileLoad(fileToLoad, false);
-                    bLoadedFromCommandLine = true;
+                    bLoadedFromCommandLine = bValidData;
                 }
             }
 
@@ -1605,7 +1605,7 @@ namespace ELNODOR.BRILELIN
                         if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                         {
                             XmlSerializer x = new XmlSerializer(typeof(EngineParams));
-                            TextWriter w = new StreamWriter(saveFileDialog1.FileName);
+                            using TextWriter w = new StreamWriter(saveFileDialog1.FileName);
                             x.Serialize(w, engineParams);
                             w.Close();
                             if (saveFileDialog1.FileName.Length > 0)
@@ -2352,7 +2352,7 @@ namespace ELNODOR.BRILELIN
                     // The reader was created on the same stream that the serializer has just
                     // written, so it is rewound to read from the start.
                     memoryDataStream.Seek(0, SeekOrigin.Begin);
-                    StreamWriter w = new StreamWriter(saveFileDialog1.FileName);
+                    using StreamWriter w = new StreamWriter(saveFileDialog1.FileName);
                     
                     // The stylesheet instruction must follow the XML declaration. Only the first
                     // serialized line is copied before it is inserted.
@@ -2425,7 +2425,7 @@ namespace ELNODOR.BRILELIN
             try
             {
                 EISData data;
-                TextReader tR = new StreamReader(filename);
+                using TextReader tR = new StreamReader(filename);
                 XmlSerializer x = new XmlSerializer(typeof(EISData));
                 data = (EISData)x.Deserialize(tR);
                 tR.Close();
@@ -2440,10 +2440,12 @@ namespace ELNODOR.BRILELIN
             catch (System.IO.IOException i)
             {
                 MessageBox.Show("A file error occurred.\r\n" + i.Message, "File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             catch (Exception exception)
             {
                 MessageBox.Show("An unexpected error occurred.\r\n" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             bValidData = true;
             menuOpenConfig.Enabled = false;
@@ -2690,9 +2692,10 @@ namespace ELNODOR.BRILELIN
 
         private void LoadParams(string filename)
         {
+            bool loaded = false;
             try
             {
-                TextReader tR = new StreamReader(filename);
+                using TextReader tR = new StreamReader(filename);
                 XmlSerializer x = new XmlSerializer(typeof(EngineParams));
                 EngineParams EPtemp = (EngineParams)x.Deserialize(tR);
                 // Existing data is cleared only when the new settings differ and data is present,
@@ -2706,6 +2709,7 @@ namespace ELNODOR.BRILELIN
                 }
                 engineParams = EPtemp;
                 tR.Close();
+                loaded = true;
             }
             catch (System.IO.IOException i)
             {
@@ -2716,6 +2720,11 @@ namespace ELNODOR.BRILELIN
                 MessageBox.Show("An unexpected error occurred.\r\n" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             ReCalcAfterParamsChange();
+            // A file that failed to load is neither stored nor shown as the current config.
+            if (!loaded)
+            {
+                return;
+            }
             // Store as the current equipment config file.
             try
             {
@@ -3019,7 +3028,11 @@ namespace ELNODOR.BRILELIN
         private void timerIMEPCalcs_Tick(object sender, EventArgs e)
         {
             // This gives the average over the frames received since the last tick. It is written
-            // into cycle 0 so the labels show it.
+            // into cycle 0 so the labels show it. With no frame since then, they keep the last one.
+            if (iNoOfCyclesSinceLastDisplayed == 0)
+            {
+                return;
+            }
             engData.Cycles[0].CycleParameters.IMEP = (float)(dIMEPTotal / iNoOfCyclesSinceLastDisplayed);
             engData.Cycles[0].CycleParameters.IndicatedPower = (float)(dPowerTotal / iNoOfCyclesSinceLastDisplayed);
             UpdateCalculatedParams(0);

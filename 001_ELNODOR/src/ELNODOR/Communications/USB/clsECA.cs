@@ -146,6 +146,12 @@ namespace ELNODOR.Communications.USB
                 GC.KeepAlive(wr_event);
                 GC.KeepAlive(outputReportBuffer);
                 GC.KeepAlive(bytesWritten);
+                // A write still pending after the timeout may yet complete into the overlapped
+                // structure, so only then is it kept.
+                if (Err != 997 || wr_event.WaitOne(0)) {
+                    Overlapped.Free(wrp);
+                }
+                wr_event.Dispose();
             }
         }
     }
