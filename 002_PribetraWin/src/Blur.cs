@@ -128,9 +128,9 @@ namespace Pribetra.Win
 			}
 			else
 			{
-				string str1 = strValue.Trim();
+				string text = strValue.Trim();
 
-				if (str1.Length == 0)
+				if (text.Length == 0)
 				{
 					return null;
 				}
@@ -145,28 +145,28 @@ namespace Pribetra.Win
 					// ';' depending on the culture.
 					char sep = culture.TextInfo.ListSeparator[0];
 					// A closing separator lets the last field given be read like the others.
-					str1 += sep;
-					string fixed1;
+					text += sep;
+					string rest;
                     Color bc = Color.Yellow;
 					bool enable = false;
 					int radius = 3;
 					int offsetX = 0;
 					int offsetY = 0;
 
-                    int idx = str1.IndexOf(sep);
+                    int idx = text.IndexOf(sep);
 
                     if (idx > 0)
                     {
-                        string p0 = str1.Substring(0, idx);
+                        string p0 = text.Substring(0, idx);
                         enable = bool.Parse(p0);
                         idx++;
-                        fixed1 = str1.Substring(idx, str1.Length - idx);
+                        rest = text.Substring(idx, text.Length - idx);
 
-                        idx = fixed1.IndexOf(sep);
+                        idx = rest.IndexOf(sep);
 						
 						if (idx > 0)
 						{
-							string p1 = fixed1.Substring(0, idx);
+							string p1 = rest.Substring(0, idx);
 							try
 							{
                                 // Colors are written as ARGB hex by ConvertTo, so hex is tried
@@ -181,27 +181,27 @@ namespace Pribetra.Win
 							}
 
 							idx++;
-							fixed1 = fixed1.Substring(idx, fixed1.Length - idx);
-							idx = fixed1.IndexOf(sep);
+							rest = rest.Substring(idx, rest.Length - idx);
+							idx = rest.IndexOf(sep);
 							
 							if (idx > 0)
 							{
-								string p2 = fixed1.Substring(0, idx);
+								string p2 = rest.Substring(0, idx);
 								radius = Math.Abs(int.Parse(p2));
 
 								idx++;
-								fixed1 = fixed1.Substring(idx, fixed1.Length - idx);
+								rest = rest.Substring(idx, rest.Length - idx);
 
-								idx = fixed1.IndexOf(sep);
+								idx = rest.IndexOf(sep);
 								if (idx > 0)
 								{
-									string p3 = fixed1.Substring(0, idx);
+									string p3 = rest.Substring(0, idx);
 									offsetX = int.Parse(p3);
 
 									idx++;
 									// Y takes everything after the fourth separator but the closing ones;
 									// with four fields nothing is left and Y keeps its default.
-									string p4 = fixed1.Substring(idx).TrimEnd(sep);
+									string p4 = rest.Substring(idx).TrimEnd(sep);
 									if (p4.Length > 0)
 									{
 										offsetY = int.Parse(p4);
@@ -237,28 +237,27 @@ namespace Pribetra.Win
 					// The space after the separator is accepted on parsing, because int.Parse and
 					// the hex parse allow leading white space and color names are trimmed.
 					string sep = culture.TextInfo.ListSeparator + " ";
-					string[] textArray1 = new string[5];
+					string[] fields = new string[5];
 
 					int count = 0;
-					textArray1[count++] = blur.Enabled.ToString();
+					fields[count++] = blur.Enabled.ToString();
 
-                    Color c = blur.Color;
                     // Named colors are written by name and others as ARGB hex, for example
                     // "80FF0000".
-                    if (c.IsNamedColor)
+                    if (blur.Color.IsNamedColor)
                     {
-                        textArray1[count++] = blur.Color.Name;
+                        fields[count++] = blur.Color.Name;
                     }
                     else
                     {
-                        textArray1[count++] = blur.Color.ToArgb().ToString("X");
+                        fields[count++] = blur.Color.ToArgb().ToString("X");
                     }
 
-                    textArray1[count++] = blur.Radius.ToString();
-                    textArray1[count++] = blur.X.ToString();
-                    textArray1[count++] = blur.Y.ToString();
+                    fields[count++] = blur.Radius.ToString();
+                    fields[count++] = blur.X.ToString();
+                    fields[count++] = blur.Y.ToString();
 
-					return string.Join(sep, textArray1);
+					return string.Join(sep, fields);
 				}
 
 				if (destinationType == typeof(InstanceDescriptor))
@@ -270,7 +269,7 @@ namespace Pribetra.Win
 
 					if (constructorInfo != null)
 					{
-                        return new InstanceDescriptor(constructorInfo, (object[])new object[] { blur.Enabled, blur.Color, blur.Radius, blur.X, blur.Y});
+                        return new InstanceDescriptor(constructorInfo, new object[] { blur.Enabled, blur.Color, blur.Radius, blur.X, blur.Y});
 					}
 				}
 			}

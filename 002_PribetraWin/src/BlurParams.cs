@@ -139,7 +139,7 @@ namespace Pribetra.Win
 					{
 						images.Remove(key);
 					}
-					images.Add(key, (Image)bmp);
+					images.Add(key, bmp);
 				}
 			}
 		}
@@ -191,7 +191,7 @@ namespace Pribetra.Win
                 if (tf.StrikeThrough)
                 {
                     gSrc.SmoothingMode = SmoothingMode.HighSpeed;
-                    float strikeThoughPos;
+                    float strikeThroughPos;
                     float strikeThroughLineWidth;
                     if (tf.font.Unit == GraphicsUnit.Point)
                     {
@@ -201,21 +201,21 @@ namespace Pribetra.Win
                         // 96 to 144 gives 1.5.
                         if (FontMetrics.deviceDPIy == 0)
                         {
-                            ratio = ((float)gSrc.DpiY) / this.DPIy;
+                            ratio = gSrc.DpiY / this.DPIy;
                         }
                         else
                         {
-                            ratio = ((float)gSrc.DpiY) / FontMetrics.deviceDPIy;
+                            ratio = gSrc.DpiY / FontMetrics.deviceDPIy;
                         }
                         // Metric positions are measured upward from the baseline, so they are
                         // subtracted from the baseline y.
-                        strikeThoughPos = Radius + 1 + (float)tf.Metrics.baseLinePixels - (float)tf.Metrics.strikeThoughPos * ratio;
-                        strikeThroughLineWidth = (float)tf.Metrics.strikeThoughSize * ratio;
+                        strikeThroughPos = Radius + 1 + (float)tf.Metrics.baseLinePixels - tf.Metrics.strikeThroughPos * ratio;
+                        strikeThroughLineWidth = tf.Metrics.strikeThroughSize * ratio;
                     }
                     else
                     {
-                        strikeThoughPos = Radius + 1 + (float)tf.Metrics.baseLinePixels - (float)tf.Metrics.strikeThoughPos;
-                        strikeThroughLineWidth = (float)tf.Metrics.strikeThoughSize;
+                        strikeThroughPos = Radius + 1 + (float)tf.Metrics.baseLinePixels - tf.Metrics.strikeThroughPos;
+                        strikeThroughLineWidth = tf.Metrics.strikeThroughSize;
                     }
 
                     // GDI+ fills a rectangle whose top edge is at the position, while GDI strokes
@@ -224,14 +224,14 @@ namespace Pribetra.Win
                     {
                         using (Brush boldBrush = new SolidBrush(this.BlurColor))
                         {
-                            gSrc.FillRectangle(boldBrush, (float)(Radius + 1), strikeThoughPos, tf.GetTextWidth(), strikeThroughLineWidth);
+                            gSrc.FillRectangle(boldBrush, (float)(Radius + 1), strikeThroughPos, tf.GetTextWidth(), strikeThroughLineWidth);
                         }
                     }
                     else
                     {
                         using (Pen boldPen = new Pen(this.BlurColor, strikeThroughLineWidth))
                         {
-                            gSrc.DrawLine(boldPen, (float)(Radius + 1), strikeThoughPos, Radius + 1 + tf.GetTextWidth(), strikeThoughPos);
+                            gSrc.DrawLine(boldPen, (float)(Radius + 1), strikeThroughPos, Radius + 1 + tf.GetTextWidth(), strikeThroughPos);
                         }
                     }
                 }
@@ -246,19 +246,19 @@ namespace Pribetra.Win
                         float ratio;
                         if (FontMetrics.deviceDPIy == 0)
                         {
-                            ratio = ((float)gSrc.DpiY) / this.DPIy;
+                            ratio = gSrc.DpiY / this.DPIy;
                         }
                         else
                         {
-                            ratio = ((float)gSrc.DpiY) / FontMetrics.deviceDPIy;
+                            ratio = gSrc.DpiY / FontMetrics.deviceDPIy;
                         }
                         underlinePos = Radius + 1 + tf.Metrics.baseLinePixels - tf.Metrics.underlinePos * ratio;
                         underlineWidth = tf.Metrics.underlineSize * ratio;
                     }
                     else
                     {
-                        underlinePos = (float)(Radius + 1) + (float)tf.Metrics.baseLinePixels - (float)tf.Metrics.underlinePos;
-                        underlineWidth = (float)tf.Metrics.underlineSize;
+                        underlinePos = (float)(Radius + 1) + (float)tf.Metrics.baseLinePixels - tf.Metrics.underlinePos;
+                        underlineWidth = tf.Metrics.underlineSize;
                     }
                     if (GDIplus)
                     {

@@ -77,7 +77,7 @@ namespace Pribetra.Win
 					}
                     for (i = 0; i < threadCount; i++)
                     {
-                        Thread thread = (Thread)BlurTaskQueue.workers[i];
+                        Thread thread = BlurTaskQueue.workers[i];
 					    if (thread != null && thread.IsAlive)
 					    {
 						    thread.Join();
@@ -174,7 +174,7 @@ namespace Pribetra.Win
 
         private void Consume() 
 		{
-            bool processing = false;
+            bool exitRequested = false;
 			BlurQueueItem item = null;
 			while (true) 
 			{
@@ -196,11 +196,11 @@ namespace Pribetra.Win
 						item = (BlurQueueItem)taskQ[0];
 						taskQ.RemoveAt(0);
 						// Set only for the null exit item.
-						processing = item == null;
+						exitRequested = item == null;
 					}
 				}
 
-				if (processing) 
+				if (exitRequested) 
 				{
 					return;
 				}

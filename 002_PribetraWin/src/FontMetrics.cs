@@ -32,8 +32,8 @@ namespace Pribetra.Win
         // are given at deviceDPIy for point-sized fonts, in pixels otherwise.
         internal float underlinePos;
         internal float underlineSize;
-        internal float strikeThoughPos;
-        internal float strikeThoughSize;
+        internal float strikeThroughPos;
+        internal float strikeThroughSize;
 
         // Size and offset of super- and subscripts made from this font.
         internal float superSizePX;

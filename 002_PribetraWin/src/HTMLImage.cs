@@ -78,7 +78,7 @@ namespace Pribetra.Win
       {
         // A given width is not DPI-scaled here: width 100, border 2, spaces 3 each gives 100 + 4 +
         // 6 = 110.
-        return (int) Math.Ceiling((double) (_specifiedWidth + (2 * Border) + _space.Left + _space.Right));
+        return (int) Math.Ceiling(_specifiedWidth + (2 * Border) + _space.Left + _space.Right);
       }
 
       if (_image != null) 
@@ -86,7 +86,7 @@ namespace Pribetra.Win
         float rawwidth = _image.Size.Width + (2 * Border) + _space.Left + _space.Right;
         // Border and spacing scale with the picture: 200 wide at 72 dpi on a 96 dpi screen gives
         // 200 * 96 / 72 = 266.7, rounded up to 267.
-        return (int) Math.Ceiling((double) (rawwidth * (g.DpiX / _image.HorizontalResolution)));
+        return (int) Math.Ceiling(rawwidth * (g.DpiX / _image.HorizontalResolution));
       }
 
       return 50;
@@ -101,13 +101,13 @@ namespace Pribetra.Win
     {
       if (_specifiedHeight != -1) 
       {
-        return (int) Math.Ceiling((double) (_specifiedHeight + (2 * Border) + _space.Top + _space.Bottom));
+        return (int) Math.Ceiling(_specifiedHeight + (2 * Border) + _space.Top + _space.Bottom);
       }
 
       if (_image != null) 
       {
         float rawheight = _image.Size.Height + (2 * Border) + _space.Top + _space.Bottom;
-        return (int) Math.Ceiling((double) (rawheight * (g.DpiY / _image.VerticalResolution)));
+        return (int) Math.Ceiling(rawheight * (g.DpiY / _image.VerticalResolution));
       }
 
       return 50;
@@ -194,8 +194,7 @@ namespace Pribetra.Win
         w = _specifiedWidth * scaleX;
       } else if (_image != null) 
       {
-        System.Drawing.Size d = _image.Size;
-        w = d.Width * scaleX;
+        w = _image.Size.Width * scaleX;
       } else 
       {
         w = 50;

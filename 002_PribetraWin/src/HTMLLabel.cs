@@ -40,7 +40,7 @@ namespace Pribetra.Win
         private SolidBrush fragBrush;
         internal static Random randomNumGenerator;
         internal License license;
-        private Brush forgroundGradientBrush;
+        private Brush foregroundGradientBrush;
         private System.Windows.Forms.BorderStyle borderStyle;
         private GradientFill foreground;
         private bool _truncateWithEllipsis;
@@ -61,7 +61,7 @@ namespace Pribetra.Win
         private string wordWrapDelimiters = " ,:";
         internal bool ab = true;
         private Assembly parentAssembly = Assembly.GetCallingAssembly();
-        private int horizontalBlancSpace = 2;
+        private int horizontalBlankSpace = 2;
         private string htmlStr = "";
         private bool _useCompatibleTextRendering = true;
         private Dictionary<string, Font> fontTable = new Dictionary<string, Font>();
@@ -343,11 +343,11 @@ namespace Pribetra.Win
             // Create the LineDetail objects and populate them with our text
             //
             renderRect = rect;
-            // Layout area: padding on every side plus horizontalBlancSpace (2 px) left and right.
+            // Layout area: padding on every side plus horizontalBlankSpace (2 px) left and right.
             // With no padding and a width of 100, lines get 100 - 4 = 96 px.
-            renderRect.X += Padding.Left + horizontalBlancSpace;
+            renderRect.X += Padding.Left + horizontalBlankSpace;
             renderRect.Y += Padding.Top;
-            renderRect.Width -= Padding.Horizontal + (2 * horizontalBlancSpace);
+            renderRect.Width -= Padding.Horizontal + (2 * horizontalBlankSpace);
             renderRect.Height -= Padding.Vertical;
 
             // Line layout is cached in lines. It is rebuilt only when there are no lines, the
@@ -364,7 +364,7 @@ namespace Pribetra.Win
 
                 // The tab stop distance is stored in points and converted to device pixels here.
                 // At 96 DPI, 36 pt / 72 * 96 = 48 px between tab stops.
-                lines = new TextLineCollection(renderRect.Width, TabStopDistance / 72 * ((float)g.DpiX), calcMaxWidthFromText, this._useCompatibleTextRendering, this);
+                lines = new TextLineCollection(renderRect.Width, TabStopDistance / 72 * g.DpiX, calcMaxWidthFromText, this._useCompatibleTextRendering, this);
                 if (_text != null)
                 {
                     // Underline and strikeout are cleared from the style with XOR, because the
@@ -576,7 +576,7 @@ namespace Pribetra.Win
                                                 break;
                                             }
                                             ArrayList col = new ArrayList();
-                                            bool originalWrap = tf.NoWrap;
+                                            bool originalNoWrap = tf.NoWrap;
                                             // Fragments are removed from the end of the line for
                                             // as long as they are bound to what follows. Each one
                                             // is inserted at the front of col, so their original
@@ -616,7 +616,7 @@ namespace Pribetra.Win
                                                     else
                                                     {
                                                         overFlow = overFlow ||
-                                                            (previousFrag.NoWrap && originalWrap && (previousFrag.NoWrapToggle == tf.NoWrapToggle)) ||
+                                                            (previousFrag.NoWrap && originalNoWrap && (previousFrag.NoWrapToggle == tf.NoWrapToggle)) ||
                                                             (previousFrag.text.Length > 0 && previousFrag.text[previousFrag.text.Length - 1] == (char)160);
                                                     }
                                                 }
@@ -834,7 +834,7 @@ namespace Pribetra.Win
                     // includes them.
                     if (lines.OutstandingImages())
                     {
-                        TextFragment clearTF = new TextFragment((TextFragment)null);
+                        TextFragment clearTF = new TextFragment(null);
                         clearTF.ClearImages = TextFragment.ClearImagesOnNewLine.All;
                         lines.CreateNextLine(g, clearTF);
                     }
@@ -998,8 +998,6 @@ namespace Pribetra.Win
                         }
                         top += ld.Height;
                     }
-                    StringFormat fmt = new StringFormat(StringFormat.GenericTypographic);
-                    fmt.FormatFlags = StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoClip;
                 }
             }
             // From here on the layout is final. Screen positions are assigned and the fragments
@@ -1129,10 +1127,10 @@ namespace Pribetra.Win
             }
             // The gradient brush is created on demand for the client rectangle during one draw
             // pass. It is discarded here so that the next pass creates it again.
-            if (forgroundGradientBrush != null)
+            if (foregroundGradientBrush != null)
             {
-                forgroundGradientBrush.Dispose();
-                forgroundGradientBrush = null;
+                foregroundGradientBrush.Dispose();
+                foregroundGradientBrush = null;
             }
 
             // When the cached layout was reused, totalWidth was never set in this call. It is
@@ -1145,9 +1143,9 @@ namespace Pribetra.Win
             }
             lines.RenderImages(g, totalWidth, renderRect);
 
-            // Reported size is the text plus padding plus 2 * horizontalBlancSpace. For example,
+            // Reported size is the text plus padding plus 2 * horizontalBlankSpace. For example,
             // 100 x 20 of text with no padding gives 104 x 20.
-            Size roundedSize = Size.Ceiling(new SizeF(totalWidth + (Padding.Horizontal + (2 * horizontalBlancSpace)), totalHeight + Padding.Vertical));
+            Size roundedSize = Size.Ceiling(new SizeF(totalWidth + (Padding.Horizontal + (2 * horizontalBlankSpace)), totalHeight + Padding.Vertical));
             if (AutoSize)
             {
                 if (this.borderStyle != System.Windows.Forms.BorderStyle.None)
@@ -1262,9 +1260,9 @@ namespace Pribetra.Win
                 {
                     if (renderForeColor == Color.Empty)
                     {
-                        if (this.forgroundGradientBrush == null)
+                        if (this.foregroundGradientBrush == null)
                         {
-                            this.forgroundGradientBrush = this.foreground.CreateBrush(this.ClientRectangle, this.ForeColor);
+                            this.foregroundGradientBrush = this.foreground.CreateBrush(this.ClientRectangle, this.ForeColor);
                         }
                     }
                     else if (this.fragBrush != null)
@@ -1295,12 +1293,12 @@ namespace Pribetra.Win
                             // Fully transparent text is skipped.
                             if (this.fragBrush.Color.A > 0)
                             {
-                                g.DrawString(tf.text, tf.font, this.fragBrush, new RectangleF(x + bounds.X, (float)y, 0, 0), StringFormat.GenericTypographic);
+                                g.DrawString(tf.text, tf.font, this.fragBrush, new RectangleF(x + bounds.X, y, 0, 0), StringFormat.GenericTypographic);
                             }
                         }
                         else
                         {
-                            g.DrawString(tf.text, tf.font, this.forgroundGradientBrush, new RectangleF(x + bounds.X, (float)y, 0, 0), StringFormat.GenericTypographic);
+                            g.DrawString(tf.text, tf.font, this.foregroundGradientBrush, new RectangleF(x + bounds.X, y, 0, 0), StringFormat.GenericTypographic);
                         }
                     }
                     else
@@ -1324,20 +1322,20 @@ namespace Pribetra.Win
                     {
                         // Ratio correction for FloatingPoint unit
                         float coef = g.DpiY / FontMetrics.deviceDPIy;
-                        linePosition = y + tf.Metrics.baseLinePixels - (tf.Metrics.strikeThoughPos * coef);
-                        lineSize = tf.Metrics.strikeThoughSize * coef;
+                        linePosition = y + tf.Metrics.baseLinePixels - (tf.Metrics.strikeThroughPos * coef);
+                        lineSize = tf.Metrics.strikeThroughSize * coef;
                     }
                     else
                     {
-                        linePosition = y + tf.Metrics.baseLinePixels - tf.Metrics.strikeThoughPos;
-                        lineSize = tf.Metrics.strikeThoughSize;
+                        linePosition = y + tf.Metrics.baseLinePixels - tf.Metrics.strikeThroughPos;
+                        lineSize = tf.Metrics.strikeThroughSize;
                     }
                     if (_useCompatibleTextRendering)
                     {
                         Brush br;
                         if (renderForeColor == Color.Empty)
                         {
-                            br = this.forgroundGradientBrush;
+                            br = this.foregroundGradientBrush;
                         }
                         else
                         {
@@ -1375,7 +1373,7 @@ namespace Pribetra.Win
                         Brush br;
                         if (renderForeColor == Color.Empty)
                         {
-                            br = this.forgroundGradientBrush;
+                            br = this.foregroundGradientBrush;
                         }
                         else
                         {
@@ -1605,7 +1603,6 @@ namespace Pribetra.Win
                     try
                     {
                         Rectangle size = new Rectangle(0, 0, int.MaxValue, int.MaxValue);
-                        PaintEventArgs p = new PaintEventArgs(g, size);
                         Size res = RenderToRect(g, size, false);
                         this.renderX = res.Width;
                         this.renderY = res.Height;
@@ -1796,11 +1793,11 @@ namespace Pribetra.Win
 
             // Key example: Arial at 10 pt Bold gives "Arial10:" + (1 + 256*3) = "Arial10:769". The
             // style lives in the low byte and the unit is multiplied by 256.
-            string retval1 = fontName + fontSize.ToString() + ":" + (((int)fontStyle) + (256 * (int)fontUnit)).ToString();
+            string fontKey = fontName + fontSize.ToString() + ":" + (((int)fontStyle) + (256 * (int)fontUnit)).ToString();
             Font fontByName = null;
-            if (fontTable.ContainsKey(retval1))
+            if (fontTable.ContainsKey(fontKey))
             {
-                fontByName = fontTable[retval1];
+                fontByName = fontTable[fontKey];
                 return fontByName;
             }
             try
@@ -1812,12 +1809,12 @@ namespace Pribetra.Win
                     if (String.Compare(fontFamily.Name, fontName, true, CultureInfo.InvariantCulture) == 0)
                     {
                         fontByName = new Font(fontFamily, fontSize, fontStyle, fontUnit);
-                        fontTable.Add(retval1, fontByName);
+                        fontTable.Add(fontKey, fontByName);
                         return fontByName;
                     }
                 }
                 fontByName = new Font(fontName, fontSize, fontStyle, fontUnit);
-                fontTable.Add(retval1, fontByName);
+                fontTable.Add(fontKey, fontByName);
                 return fontByName;
             }
             catch
@@ -1825,13 +1822,13 @@ namespace Pribetra.Win
             }
             // When creating the font fails, Arial is used. Its key has a different format, so it
             // never collides with a cached entry for the name that was asked for.
-            string retval2 = "Arial" + fontSize.ToString() + ":" + ((int)fontStyle).ToString() + ":" + ((int)fontUnit).ToString();
-            if (fontTable.ContainsKey(retval2))
+            string fallbackFontKey = "Arial" + fontSize.ToString() + ":" + ((int)fontStyle).ToString() + ":" + ((int)fontUnit).ToString();
+            if (fontTable.ContainsKey(fallbackFontKey))
             {
-                return fontTable[retval2];
+                return fontTable[fallbackFontKey];
             }
             fontByName = new Font("Arial", fontSize, fontStyle, fontUnit);
-            fontTable.Add(retval2, fontByName);
+            fontTable.Add(fallbackFontKey, fontByName);
             return fontByName;
         }
 
@@ -2388,7 +2385,7 @@ namespace Pribetra.Win
             {
                 // The last answer for the same proposed width is reused, so layout passes do not
                 // re-render repeatedly.
-                if (lines != null && lines.LastProposeSize.Width == proposedSize.Width &&
+                if (lines != null && lines.LastProposedSize.Width == proposedSize.Width &&
                     lines.LastPreferredSize != System.Drawing.Size.Empty)
                 {
                     return lines.LastPreferredSize;
@@ -2436,7 +2433,7 @@ namespace Pribetra.Win
                         Size ret = new Size(width, size.Height);
                         if (lines != null)
                         {
-                            lines.LastProposeSize = proposedSize;
+                            lines.LastProposedSize = proposedSize;
                             lines.LastPreferredSize = ret;
                         }
                         return ret;
@@ -2446,7 +2443,7 @@ namespace Pribetra.Win
                     bmp.Dispose();
                     if (lines != null)
                     {
-                        lines.LastProposeSize = proposedSize;
+                        lines.LastProposedSize = proposedSize;
                         lines.LastPreferredSize = siz;
                     }
                     return siz;
@@ -2588,7 +2585,6 @@ namespace Pribetra.Win
         private Hyperlink GetHyperlinkUnderMouse(System.Windows.Forms.MouseEventArgs e)
         {
             TextFragment leftRightImage;
-            Hyperlink calculateResult;
             if (lines != null)
             {
                 foreach (LineDetails ld in lines)
@@ -2603,8 +2599,7 @@ namespace Pribetra.Win
                             {
                                 if (tf.Bounds.Contains(e.X, e.Y))
                                 {
-                                    calculateResult = tf.Hyperlink;
-                                    return calculateResult;
+                                    return tf.Hyperlink;
                                 }
                             }
                         }
@@ -2751,8 +2746,7 @@ namespace Pribetra.Win
             {
                 return;
             }
-            string localText = htmlStr;
-            ForceNewFragments(localText);
+            ForceNewFragments(htmlStr);
             // Parser errors are exposed through Errors.
             this.errors = _text.Errors;
             // Glow images are started in the background as soon as the fragments exist, so they
@@ -2830,12 +2824,12 @@ namespace Pribetra.Win
 
             // MousePosition is in screen coordinates and is converted to client coordinates for
             // hit testing.
-            Point screenLoc = PointToClient(Control.MousePosition);
-            TextFragment tfOver = FindFragAtPoint(screenLoc.X, screenLoc.Y);
+            Point clientLoc = PointToClient(Control.MousePosition);
+            TextFragment tfOver = FindFragAtPoint(clientLoc.X, clientLoc.Y);
             if (tfOver != null && HtmlBlockMouseHover != null)
             {
                 // The MouseEventArgs here has -1 clicks, marking it as synthesized from the hover.
-                MouseEventArgs mea = new MouseEventArgs(Control.MouseButtons, -1, screenLoc.X, screenLoc.Y, 0);
+                MouseEventArgs mea = new MouseEventArgs(Control.MouseButtons, -1, clientLoc.X, clientLoc.Y, 0);
                 HtmlBlockMouseEventArgs htmlEventArg = new HtmlBlockMouseEventArgs(tfOver.text, tfOver.Node, tfOver.Hyperlink, mea);
                 HtmlBlockMouseHover(this, htmlEventArg);
             }

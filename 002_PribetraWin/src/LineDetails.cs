@@ -481,7 +481,7 @@ namespace Pribetra.Win
 			}
 			for (int pos = 0; pos < fragments.Count; pos++)
 			{
-				tf_test = (TextFragment)fragments[pos];
+				tf_test = fragments[pos];
 				// The first fragment with a line spacing starts both searches. If there is none,
 				// such as an empty line or floated images only, the height is 0.
 				if (tf_test.Metrics.lineSpacingPixels > 0)
@@ -499,7 +499,7 @@ namespace Pribetra.Win
             
             for (int i = biggestPos + 1; i < fragments.Count; i++)
             {
-                TextFragment tf_test2 = (TextFragment)fragments[i];
+                TextFragment tf_test2 = fragments[i];
                 if (tf_test2.Metrics.lineSpacingPixels > 0)
                 {
                     // tf_test ends up as the fragment whose bottom (displacement plus spacing) is

@@ -342,8 +342,8 @@ namespace Pribetra.Win
             float lineDescent = family.GetCellDescent(style) * lineEm / em;
             m.underlineSize = Math.Max(1f, (float)Math.Round(lineEm / 14f));
             m.underlinePos = -Math.Max(1f, (float)Math.Round(lineDescent / 2f));
-            m.strikeThoughSize = m.underlineSize;
-            m.strikeThoughPos = Math.Max(1f, (float)Math.Round(lineEm * 0.26f));
+            m.strikeThroughSize = m.underlineSize;
+            m.strikeThroughPos = Math.Max(1f, (float)Math.Round(lineEm * 0.26f));
 
             // System.Drawing exposes no script metrics, so the usual proportions of text fonts
             // are used: scripts at 70% of the em, raised 48% or lowered 14% of it.

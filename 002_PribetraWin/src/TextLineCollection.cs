@@ -466,7 +466,7 @@ namespace Pribetra.Win
 			{
 			
 
-				newLine.x = (float)(firstTF.ListIndent / 72 * dpi);
+				newLine.x = firstTF.ListIndent / 72 * dpi;
 				newLine.MaxWidth -= newLine.x;
 
 				// A marker is added only when the indent or index changes, or when a list restarts
@@ -494,17 +494,16 @@ namespace Pribetra.Win
 							break;
 						case TextFragment.HTMLListRenderType.LowerRoman:
 							// need to write our own Roman int parser...
-							string s = IntToRomanString(firstTF.ListIndex) + ". ";
-							newLine.PrefixListTF.text = s.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+							string romanPrefix = IntToRomanString(firstTF.ListIndex) + ". ";
+							newLine.PrefixListTF.text = romanPrefix.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case TextFragment.HTMLListRenderType.UpperAlpha:
-							string s2 = IntToColumnLetters(firstTF.ListIndex) + ". ";
 							// we don't need to call it column letters, we can just create a special function
-							newLine.PrefixListTF.text = s2;
+							newLine.PrefixListTF.text = IntToColumnLetters(firstTF.ListIndex) + ". ";
 							break;
 						case TextFragment.HTMLListRenderType.LowerAlpha:
-							string s3 = IntToColumnLetters(firstTF.ListIndex) + ". ";
-							newLine.PrefixListTF.text = s3.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+							string alphaPrefix = IntToColumnLetters(firstTF.ListIndex) + ". ";
+							newLine.PrefixListTF.text = alphaPrefix.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case TextFragment.HTMLListRenderType.Circle:
 							newLine.PrefixListTF.text = "◦ ";
@@ -728,7 +727,7 @@ namespace Pribetra.Win
 			{
 				if (tf.HTMLImg.Alignment == ImageAlignment.Left || autoSize == false)
 				{
-					float xpos = (float)tf.HTMLImg.XPosition + bounds.Left;
+					float xpos = tf.HTMLImg.XPosition + bounds.Left;
 					float ypos = tf.HTMLImg.Line.y + bounds.Top;
 					tf.HTMLImg.Draw(g, xpos, ypos);
 					tf.Bounds = new RectangleF(xpos, ypos, (float)tf.HTMLImg.GetWidth(g), (float)tf.HTMLImg.GetHeight(g));
@@ -736,7 +735,7 @@ namespace Pribetra.Win
 				else
 				{
 					// as we don't know the width at the time of creation, we want to move it in now...
-					float xpos = (float)(tf.HTMLImg.XPosition + width + bounds.Left);
+					float xpos = tf.HTMLImg.XPosition + width + bounds.Left;
 					float ypos = tf.HTMLImg.Line.y + bounds.Top;
 					tf.HTMLImg.Draw(g, xpos, ypos);
 					tf.Bounds = new RectangleF(xpos, ypos, (float)tf.HTMLImg.GetWidth(g), (float)tf.HTMLImg.GetHeight(g));
@@ -901,7 +900,7 @@ namespace Pribetra.Win
 		/// <summary>
 		/// We need to cache this value, so that when the paint gets called, we can proceed through to the GetMinMax method just a little faster...
 		/// </summary>
-		internal System.Drawing.Size LastProposeSize
+		internal System.Drawing.Size LastProposedSize
 		{
 			get
 			{

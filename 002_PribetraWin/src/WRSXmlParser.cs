@@ -1247,7 +1247,7 @@ namespace Pribetra.Win
 									TextFragment.SymbolDepth.Subscript;
 								if ( !_text.HTMLLabelCtrl.SuperSubscriptFromFont )
 								{
-									tf.fontSize = (float)( _text.HTMLLabelCtrl.SuperSubscriptSize * tf.fontSize );
+									tf.fontSize = _text.HTMLLabelCtrl.SuperSubscriptSize * tf.fontSize;
 									if ( nodeNameLower == "sup" )
 										tf.SuperAscentRatio = 0.625f;
 									else
@@ -1277,13 +1277,13 @@ namespace Pribetra.Win
 									{
 										// For example a reported superSizePX of 58 on a 12 pt font
 										// gives 6.96 pt.
-										tf.fontSize = (float)( measureFragment.Metrics.superSizePX / 100f * tf.fontSize );
-										tf.SuperAscentRatio = (float)( measureFragment.Metrics.superOffset / measureFragment.Metrics.ascentPixels );
+										tf.fontSize = measureFragment.Metrics.superSizePX / 100f * tf.fontSize;
+										tf.SuperAscentRatio = measureFragment.Metrics.superOffset / measureFragment.Metrics.ascentPixels;
 									}
 									else
 									{
-										tf.fontSize = (float)( measureFragment.Metrics.subSizePX / 100f * tf.fontSize );
-										tf.SubAscentRatio =  (float)( measureFragment.Metrics.subOffset / measureFragment.Metrics.ascentPixels );
+										tf.fontSize = measureFragment.Metrics.subSizePX / 100f * tf.fontSize;
+										tf.SubAscentRatio =  measureFragment.Metrics.subOffset / measureFragment.Metrics.ascentPixels;
 									}
 								}
 							}
@@ -1298,12 +1298,12 @@ namespace Pribetra.Win
 							else if ( nodeNameLower == "big" )
 							{
 								// 'big' enlarges the current font by a third
-								tf.fontSize = (float)( 1.333f * tf.fontSize );
+								tf.fontSize = 1.333f * tf.fontSize;
 							}
 							else if ( nodeNameLower == "small" )
 							{
 								// 'small' reduces the current font to two thirds
-								tf.fontSize = (float)( 0.666f * tf.fontSize );
+								tf.fontSize = 0.666f * tf.fontSize;
 							}
 							// Hyperlink support
 							else if ( nodeNameLower == "a" )
