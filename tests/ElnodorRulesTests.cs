@@ -149,14 +149,14 @@ namespace Tests
         [InlineData(2.5f, 1, "0 0 2 0")]
         public void AmpSettingsAreTheLeadingDigitsAndThePowerOfTen(float sensitivity, int peak, string dials)
         {
-            EngineParams.ChargeAmpSettings a = new EngineParams().CalcualateAmpSettings(peak, sensitivity);
+            EngineParams.ChargeAmpSettings a = new EngineParams().CalculateAmpSettings(peak, sensitivity);
             Assert.Equal(dials, string.Join(" ", a.hundreds, a.tens, a.ones, a.multiplier));
         }
 
         [Fact]
         public void AmpSettingsAboveTheDialsRangeThrow()
         {
-            Assert.Throws<OverflowException>(() => new EngineParams().CalcualateAmpSettings(200, 200));
+            Assert.Throws<OverflowException>(() => new EngineParams().CalculateAmpSettings(200, 200));
         }
 
         [Fact]

@@ -43,9 +43,9 @@ namespace Most_Recent
             // sharing one MaxCount value.
             subKeyName = $"\\{formType}";
             // Read values from the Windows Registry.
-            string SubKey1 = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
-            using RegistryKey AppKey = Registry.CurrentUser.OpenSubKey(SubKey1);
-            using RegistryKey AppRecent = Registry.CurrentUser.OpenSubKey(SubKey1 + subKeyName);
+            string AppKeyPath = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
+            using RegistryKey AppKey = Registry.CurrentUser.OpenSubKey(AppKeyPath);
+            using RegistryKey AppRecent = Registry.CurrentUser.OpenSubKey(AppKeyPath + subKeyName);
 
             if (AppKey != null) {
                 if (AppKey.GetValue("MaxCount") != null) {
@@ -100,11 +100,11 @@ namespace Most_Recent
         private void SaveCurrent() {
             // Save modifications to the Windows Registry.
             try {
-                string SubKey1 = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
-                using RegistryKey AppKey = Registry.CurrentUser.CreateSubKey(SubKey1);
+                string AppKeyPath = $"{SOFTWARE_KEY}\\{COMPANY_NAME}\\{Application.ProductName}";
+                using RegistryKey AppKey = Registry.CurrentUser.CreateSubKey(AppKeyPath);
                 // CreateSubKey opens the key when it exists, so repeated saves overwrite in place.
                 // Entries beyond the new Count are left behind but are never read.
-                using RegistryKey AppRecent = Registry.CurrentUser.CreateSubKey($"{SubKey1}{subKeyName}");
+                using RegistryKey AppRecent = Registry.CurrentUser.CreateSubKey($"{AppKeyPath}{subKeyName}");
                 AppKey.SetValue("MaxCount", mxCount);
                 AppRecent.SetValue("Current", FileList.Count);
 

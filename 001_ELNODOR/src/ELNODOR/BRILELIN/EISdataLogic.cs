@@ -227,7 +227,7 @@ namespace ELNODOR.BRILELIN
             /// For example, 15 × 200 = 3000 gives hundreds 3, tens 0, ones 0 and multiplier 1. One
             /// and two digit results are padded with "0".
             /// </summary>
-            public ChargeAmpSettings CalcualateAmpSettings(int tempPressure, float tempSensitivity)
+            public ChargeAmpSettings CalculateAmpSettings(int tempPressure, float tempSensitivity)
             {
                 ChargeAmpSettings temp = new ChargeAmpSettings();
 
@@ -266,26 +266,25 @@ namespace ELNODOR.BRILELIN
             /// PeakCylinderPressure and Sensitivity are ignored, so parameters that differ only in
             /// amplifier settings count as the same. A null argument throws.
             /// </summary>
-            public bool IsSame(EngineParams obj)
+            public bool IsSame(EngineParams other)
             {
-                EngineParams tmp = obj;
-                if (tmp.fCompressionRatio != this.fCompressionRatio)
+                if (other.fCompressionRatio != this.fCompressionRatio)
                 {
                     return false;
                 }
-                if (tmp.fConRodLength != this.fConRodLength)
+                if (other.fConRodLength != this.fConRodLength)
                 {
                     return false;
                 }
-                if (tmp.fCrankArmRadius != this.fCrankArmRadius)
+                if (other.fCrankArmRadius != this.fCrankArmRadius)
                 {
                     return false;
                 }
-                if (tmp.fEngineBore != this.fEngineBore)
+                if (other.fEngineBore != this.fEngineBore)
                 {
                     return false;
                 }
-                if (tmp.engType != this.engType)
+                if (other.engType != this.engType)
                 {
                     return false;
                 }
@@ -522,22 +521,22 @@ namespace ELNODOR.BRILELIN
             /// </summary>
             public void CalculateVolume(EngineParams eParams)
             {
-                double dSin, dCos, dLCos, dEffSOC, dforVol;
+                double dAngle, dCos, dRSin, dEffSOC, dforVol;
                 float fClearanceVolume = 0.0f;
                 //Work out the theoretical vol per reading
                 for (int i = 0; i < iReadingsPerRev; i++)
                 {
-                    // This is the crank angle in radians, not a sine. It runs from -π at index 0
+                    // This is the crank angle in radians. It runs from -π at index 0
                     // to 0 at index iReadingsPerRev/2 (top dead centre), matching the -180..179
                     // angles set in Revolution. The integer division means an odd count shifts the
                     // centre.
-                    dSin = (i - iReadingsPerRev / 2) * 2 * Math.PI / (double)iReadingsPerRev;
-                    dCos = eParams.CrankArmRadius * Math.Cos(dSin);
-                    dLCos = Math.Sin(dSin) * eParams.CrankArmRadius;
+                    dAngle = (i - iReadingsPerRev / 2) * 2 * Math.PI / (double)iReadingsPerRev;
+                    dCos = eParams.CrankArmRadius * Math.Cos(dAngle);
+                    dRSin = Math.Sin(dAngle) * eParams.CrankArmRadius;
                     // This is the piston pin distance from the crank centre, r·cosθ + √(L² −
                     // (r·sinθ)²). dforVol is then the drop from top dead centre, which is 0 at θ =
                     // 0.
-                    dEffSOC = dCos + Math.Sqrt(Math.Pow((double)eParams.ConRodLength, 2.0) - Math.Pow(dLCos, 2.0));
+                    dEffSOC = dCos + Math.Sqrt(Math.Pow((double)eParams.ConRodLength, 2.0) - Math.Pow(dRSin, 2.0));
                     dforVol = eParams.ConRodLength + (double)eParams.CrankArmRadius - dEffSOC;
                     // Reading 0 is at -π (bottom dead centre), where the piston displacement is
                     // the full stroke 2 × CrankArmRadius. With the defaults that gives π × 51² / 4
@@ -617,7 +616,7 @@ namespace ELNODOR.BRILELIN
             {
                 double fPressure, fPressure2, dPressureDif;
                 double fVolume;
-                double dTotalVolume = 0.0;
+                double dTotalWork = 0.0;
 
                 int iRev = 2;
                 if (eParams.EngType == EngineType.twoStroke)
@@ -627,68 +626,68 @@ namespace ELNODOR.BRILELIN
                 {
                     fVolume = Math.Abs(cycles[iCycleNo].Revs[j].Readings[1].Volume - cycles[iCycleNo].Revs[j].Readings[0].Volume);
                     fPressure = Math.Abs(cycles[iCycleNo].Revs[j].Readings[0].Pressure) - Math.Abs(cycles[iCycleNo].Revs[j].Readings[1].Pressure);
-                    dTotalVolume += (fVolume * fPressure) / 2;
+                    dTotalWork += (fVolume * fPressure) / 2;
 
                     // The end strips around index 0 and around top dead centre are handled
                     // separately before and after this loop, as half-width terms.
                     for (int i = 1; i < (iReadingsPerRev / 2) - 1; i++)
                     {
-                        AnglePressureVoltage one = cycles[iCycleNo].Revs[j].Readings[i];
-                        AnglePressureVoltage two = cycles[iCycleNo].Revs[j].Readings[i + 1];
+                        AnglePressureVoltage reading = cycles[iCycleNo].Revs[j].Readings[i];
+                        AnglePressureVoltage nextReading = cycles[iCycleNo].Revs[j].Readings[i + 1];
 
-                        fPressure = Math.Abs((Math.Abs(one.Pressure) - Math.Abs(two.Pressure)) / 2.0f);
-                        if (two.Pressure > one.Pressure)
+                        fPressure = Math.Abs((Math.Abs(reading.Pressure) - Math.Abs(nextReading.Pressure)) / 2.0f);
+                        if (nextReading.Pressure > reading.Pressure)
                         {
-                            fPressure2 = one.Pressure + fPressure;
+                            fPressure2 = reading.Pressure + fPressure;
                         }
                         else
                         {
-                            fPressure2 = one.Pressure - fPressure;
+                            fPressure2 = reading.Pressure - fPressure;
                         }
                         // Readings i and iReadingsPerRev − i sit at mirror angles about top dead
                         // centre, so they have the same volume. The loop takes the
                         // compression-side pressure from one and the expansion-side pressure from
                         // the other, using midpoint pressures, and multiplies their difference by
                         // the volume step.
-                        AnglePressureVoltage three = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev - i];
-                        AnglePressureVoltage four = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev - 1 - i];
+                        AnglePressureVoltage mirror = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev - i];
+                        AnglePressureVoltage nextMirror = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev - 1 - i];
 
-                        dPressureDif = Math.Abs((Math.Abs(three.Pressure) - Math.Abs(four.Pressure)) / 2.0f);
-                        if (four.Pressure > three.Pressure)
+                        dPressureDif = Math.Abs((Math.Abs(mirror.Pressure) - Math.Abs(nextMirror.Pressure)) / 2.0f);
+                        if (nextMirror.Pressure > mirror.Pressure)
                         {
-                            dPressureDif = three.Pressure + dPressureDif;
+                            dPressureDif = mirror.Pressure + dPressureDif;
                         }
                         else
                         {
-                            dPressureDif = three.Pressure - dPressureDif;
+                            dPressureDif = mirror.Pressure - dPressureDif;
                         }
-                        fVolume = Math.Abs(two.Volume - one.Volume);
-                        dTotalVolume += (dPressureDif - fPressure2) * fVolume;
+                        fVolume = Math.Abs(nextReading.Volume - reading.Volume);
+                        dTotalWork += (dPressureDif - fPressure2) * fVolume;
                     }
                     //Compression Phase - Previous Reading := Reading[(iReadingsPerRev/2)-1]
                     //Current Reading := Reading[(iReadingsPerRev/2)]
 
-                    AnglePressureVoltage five = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev / 2];
-                    AnglePressureVoltage six = cycles[iCycleNo].Revs[j].Readings[(iReadingsPerRev / 2) - 1];
+                    AnglePressureVoltage tdc = cycles[iCycleNo].Revs[j].Readings[iReadingsPerRev / 2];
+                    AnglePressureVoltage beforeTdc = cycles[iCycleNo].Revs[j].Readings[(iReadingsPerRev / 2) - 1];
 
-                    fVolume = Math.Abs(five.Volume - six.Volume);
-                    fPressure = five.Pressure - six.Pressure;
-                    dTotalVolume += (fVolume * fPressure) / 2;
+                    fVolume = Math.Abs(tdc.Volume - beforeTdc.Volume);
+                    fPressure = tdc.Pressure - beforeTdc.Pressure;
+                    dTotalWork += (fVolume * fPressure) / 2;
 
                     //Expansion Phase - Previous Reading := Reading[(iReadingsPerRev/2)+1]
                     //Current Reading := Reading[(iReadingsPerRev/2)]
-                    fPressure = Cycles[iCycleNo].Revs[j].Readings[(iReadingsPerRev / 2) + 1].Pressure - five.Pressure;
-                    dTotalVolume += (fVolume * fPressure) / 2;
+                    fPressure = Cycles[iCycleNo].Revs[j].Readings[(iReadingsPerRev / 2) + 1].Pressure - tdc.Pressure;
+                    dTotalWork += (fVolume * fPressure) / 2;
                 }
 
                 // IMEP is the cycle's p·dV sum divided by swept volume, so it comes out in the
                 // pressure units of the readings.
-                cycles[iCycleNo].CycleParameters.IMEP = (float)(dTotalVolume / fSweptVolume);
+                cycles[iCycleNo].CycleParameters.IMEP = (float)(dTotalWork / fSweptVolume);
                 // If pressure is in bar and volume in cm³, bar·cm³ × 0.1 gives joules. Joules ×
                 // rev/min / 60 gives watts, and a further /1000 gives kW. Dividing by iRev allows
                 // for one power cycle per iRev revolutions. For example, 10 J at 3000 rev/min on a
                 // four stroke gives 100 × 3000 / 120000 = 2.5.
-                cycles[iCycleNo].CycleParameters.IndicatedPower = (float)((dTotalVolume * 0.1 * (double)cycles[iCycleNo].CycleParameters.Speed) / (60000 * iRev));
+                cycles[iCycleNo].CycleParameters.IndicatedPower = (float)((dTotalWork * 0.1 * (double)cycles[iCycleNo].CycleParameters.Speed) / (60000 * iRev));
 
             }
 
@@ -707,16 +706,16 @@ namespace ELNODOR.BRILELIN
                     {
                         for (int i = 0; i < iReadingsPerRev; i++)
                         {
-                            AnglePressureVoltage total = cycles[j].Revs[0].Readings[i];
-                            AnglePressureVoltage rev = cycles[j].Revs[1].Readings[i];
+                            AnglePressureVoltage first = cycles[j].Revs[0].Readings[i];
+                            AnglePressureVoltage second = cycles[j].Revs[1].Readings[i];
 
-                            fSwap = total.Pressure;
-                            total.Pressure = rev.Pressure;
-                            rev.Pressure = fSwap;
+                            fSwap = first.Pressure;
+                            first.Pressure = second.Pressure;
+                            second.Pressure = fSwap;
 
-                            fSwap = total.Voltage;
-                            total.Voltage = rev.Voltage;
-                            rev.Voltage = fSwap;
+                            fSwap = first.Voltage;
+                            first.Voltage = second.Voltage;
+                            second.Voltage = fSwap;
                         }
                     }
                 }

@@ -27,7 +27,7 @@ namespace ELNODOR.BRILELIN
         private frmEngineParams formEngineParams;
         private frmAnimation formAnimation;
         private EngineParams engineParams = new EngineParams();
-        private EngineData engData = new EngineData(5, READINGS_PER_REV, REVS_PER_CYCLE);
+        private EngineData engData = new EngineData(NO_OF_CYCLES, READINGS_PER_REV, REVS_PER_CYCLE);
         private float fMaxX = 200;
         private float fMinX = -200;
         private bool IsShowXAxisGridlines = true;
@@ -316,19 +316,19 @@ namespace ELNODOR.BRILELIN
             if (File.Exists(p.Name))
             {
                 // Convert.ToInt16 turns a missing value into 0, and a value outside ±32767 throws.
-                this.animationFormPos.X = (int)Convert.ToInt16(p.GetValue("Animation Form", "Animation Form X Pos"));
-                this.animationFormPos.Y = (int)Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Y Pos"));
-                this.animationFormSize.Width = (int)Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Width"));
-                this.animationFormSize.Height = (int)Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Height"));
+                this.animationFormPos.X = Convert.ToInt16(p.GetValue("Animation Form", "Animation Form X Pos"));
+                this.animationFormPos.Y = Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Y Pos"));
+                this.animationFormSize.Width = Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Width"));
+                this.animationFormSize.Height = Convert.ToInt16(p.GetValue("Animation Form", "Animation Form Height"));
                 Point loc = new Point(0, 0);
                 // A missing position yields 0,0.
-                loc.X = (int)Convert.ToInt16(p.GetValue("Main Form", "Main Form X Pos"));
-                loc.Y = (int)Convert.ToInt16(p.GetValue("Main Form", "Main Form Y Pos"));
+                loc.X = Convert.ToInt16(p.GetValue("Main Form", "Main Form X Pos"));
+                loc.Y = Convert.ToInt16(p.GetValue("Main Form", "Main Form Y Pos"));
                 this.Location = loc;
 
                 Size size = new Size(0, 0);
-                size.Width = (int)Convert.ToInt16(p.GetValue("Main Form", "Main Form Width"));
-                size.Height = (int)Convert.ToInt16(p.GetValue("Main Form", "Main Form Height"));
+                size.Width = Convert.ToInt16(p.GetValue("Main Form", "Main Form Width"));
+                size.Height = Convert.ToInt16(p.GetValue("Main Form", "Main Form Height"));
                 // A zero width or height means the size was never saved, so the designer size is
                 // used instead.
                 if (size.Width == 0)
@@ -1434,7 +1434,7 @@ namespace ELNODOR.BRILELIN
         {
             float fCylinderPressure, fCylinderVolume, fSecondaryInput;
             int iSeriesIndex, iReading;
-            int iStart = 2;
+            int iRevsPerCycle = 2;
             int iAngle;
 
             ppl1.Clear();
@@ -1446,10 +1446,10 @@ namespace ELNODOR.BRILELIN
             {
                 // Two-stroke data has one revolution per cycle, so only series 0 is drawn and
                 // curve2 stays empty.
-                iStart = 1;
+                iRevsPerCycle = 1;
             }
             // draw the cylinder pressure curves
-            for (iSeriesIndex = 0; iSeriesIndex < iStart; iSeriesIndex++)
+            for (iSeriesIndex = 0; iSeriesIndex < iRevsPerCycle; iSeriesIndex++)
             {
                 for (iReading = 0; iReading < READINGS_PER_REV; iReading++)
                 {
@@ -1500,11 +1500,11 @@ namespace ELNODOR.BRILELIN
                 chart.GraphPane.XAxis.Title.Text = "Combustion Chamber Volume ( cm" + (char)179 + " )";
                 lblAngleVolumeTitle.Text = "Chamber Volume\n\r(cm" + (char)179 + ")";
                 PressureVolumeChart();
-                float fVolume, fSecondaryInput;
+                float fPressure, fSecondaryInput;
                 // The fifth argument receives the volume. Reading 0 (-180 degrees) of cycle 0
                 // gives the axis maximum, and reading 180 (0 degrees) gives the minimum.
-                engData.GetEngineDataReading(0, 0, 0, out fVolume, out fMaxX, out fSecondaryInput);
-                engData.GetEngineDataReading(0, 0, 180, out fVolume, out fMinX, out fSecondaryInput);
+                engData.GetEngineDataReading(0, 0, 0, out fPressure, out fMaxX, out fSecondaryInput);
+                engData.GetEngineDataReading(0, 0, 180, out fPressure, out fMinX, out fSecondaryInput);
                 // Each end gets 5% of the range as margin. For volumes of 50 and 500 cm³, the axis
                 // runs from 27.5 to 522.5.
                 float fXRange = fMaxX - fMinX;
@@ -1527,7 +1527,7 @@ namespace ELNODOR.BRILELIN
         {
             float fCylinderPressure, fCylinderVolume, fSecondaryInput;
             int iSeriesIndex, iReading;
-            int iStart = 2;
+            int iRevsPerCycle = 2;
 
             ppl1.Clear();
             ppl2.Clear();
@@ -1535,9 +1535,9 @@ namespace ELNODOR.BRILELIN
             secondaryPPL2.Clear();
             if (engineParams.EngType == EngineType.twoStroke)
             {
-                iStart = 1;
+                iRevsPerCycle = 1;
             }
-            for (iSeriesIndex = 0; iSeriesIndex < iStart; iSeriesIndex++)
+            for (iSeriesIndex = 0; iSeriesIndex < iRevsPerCycle; iSeriesIndex++)
             {
                 for (iReading = 0; iReading < READINGS_PER_REV; iReading++)
                 {
@@ -1682,26 +1682,26 @@ namespace ELNODOR.BRILELIN
 
         private void Advance(int step)
         {
-            int iStart = 2;
+            int iRevsPerCycle = 2;
             if (engineParams.EngType == EngineType.twoStroke)
             {
-                iStart = 1;
+                iRevsPerCycle = 1;
             }
             frameIndex += step;
-            // The wrap period is READINGS_PER_REV × iStart - 1, so frames run 0..718 for
+            // The wrap period is READINGS_PER_REV × iRevsPerCycle - 1, so frames run 0..718 for
             // four-stroke and 0..358 for two-stroke. The last trackbar value (719 or 359) can be
             // reached only by dragging. For example, 718 + 1 wraps to 0, and 710 + 32 wraps to 23.
-            if (frameIndex >= READINGS_PER_REV * iStart - 1)
+            if (frameIndex >= READINGS_PER_REV * iRevsPerCycle - 1)
             {
                 // Only one period is subtracted, so a step larger than the period would leave
                 // frameIndex out of range. Button steps are capped at 32.
-                frameIndex -= (READINGS_PER_REV * iStart - 1);
+                frameIndex -= (READINGS_PER_REV * iRevsPerCycle - 1);
             }
             else if (frameIndex < 0)
             {
                 // Negative steps wrap from the top. For example, 0 - 1 gives 718 for a four-stroke
                 // engine.
-                frameIndex = (READINGS_PER_REV * iStart - 1) + frameIndex;
+                frameIndex = (READINGS_PER_REV * iRevsPerCycle - 1) + frameIndex;
             }
             DisplayAnimation();
         }
@@ -1760,21 +1760,21 @@ namespace ELNODOR.BRILELIN
 
         private void ShowAnimationFrame()
         {
-            int iStart = 2;
+            int iRevsPerCycle = 2;
             if (engineParams.EngType == EngineType.twoStroke)
             {
-                iStart = 1;
+                iRevsPerCycle = 1;
             }
             // This scales the reading index onto 80 frames per revolution and then adds 40 frames,
             // which is half a revolution in both engine types. That half turn matches START_ANGLE,
             // because trackbar 0 is -180 degrees. For four-stroke, reading 0 shows frame 40,
             // reading 360 shows frame 120, and reading 540 computes 160, which wraps to 0.
-            int frameToShow = (int)Math.Floor((double)frameIndex / (READINGS_PER_REV * iStart) * FRAMES_IN_ANIMATION * iStart) + (FRAMES_IN_ANIMATION * iStart) / (2 * iStart);
+            int frameToShow = (int)Math.Floor((double)frameIndex / (READINGS_PER_REV * iRevsPerCycle) * FRAMES_IN_ANIMATION * iRevsPerCycle) + (FRAMES_IN_ANIMATION * iRevsPerCycle) / (2 * iRevsPerCycle);
             // The +40 can only push the result one period past the end, so a single subtraction is
             // enough.
-            if (frameToShow >= FRAMES_IN_ANIMATION * iStart)
+            if (frameToShow >= FRAMES_IN_ANIMATION * iRevsPerCycle)
             {
-                frameToShow = frameToShow - (FRAMES_IN_ANIMATION * iStart);
+                frameToShow = frameToShow - (FRAMES_IN_ANIMATION * iRevsPerCycle);
             }
             // The animation form is redrawn only when the frame changes. Setting iCurrentFrame to
             // -1 elsewhere forces the next call to draw, since frameToShow is never negative.
@@ -1983,7 +1983,7 @@ namespace ELNODOR.BRILELIN
             float fSecondaryInput = 0;
             // Once five cycles have been captured, further frames are ignored until Connect resets
             // iCycle to 0.
-            if (iCycle < 5)
+            if (iCycle < NO_OF_CYCLES)
             {
                 for (int iSeries = 0; iSeries < REVS_PER_CYCLE; iSeries++)
                 {
@@ -2060,7 +2060,7 @@ namespace ELNODOR.BRILELIN
                         // While recording, each frame fills the next of the five cycles. iCycle is
                         // 0 when Record is pressed because the live path below keeps resetting it.
                         iCycle++;
-                        if (iCycle == 5)
+                        if (iCycle == NO_OF_CYCLES)
                         {
                             bValidData = true;
                             menuOpenConfig.Enabled = false;
@@ -2411,11 +2411,7 @@ namespace ELNODOR.BRILELIN
                 openFileDialog1.FileName = strFileName;
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    string szFilename;
-
-                    szFilename = openFileDialog1.FileName;
-
-                    this.FileLoad(szFilename, false);
+                    this.FileLoad(openFileDialog1.FileName, false);
                 }
             }
         }
@@ -2984,8 +2980,6 @@ namespace ELNODOR.BRILELIN
         {
             if (panelPlayer.Visible)
             {
-                int width = colorTrackBar1.ClientSize.Width;
-
                 if (engineParams.EngType == EngineType.twoStroke)
                 {
                     // Marker positions follow the trackbar's reading layout. For two-stroke, the
@@ -3015,7 +3009,6 @@ namespace ELNODOR.BRILELIN
 
         private void commandViewEngineConfig_Click(object sender, EventArgs e)
         {
-            EngineType EngType = engineParams.EngType;
             formEngineParams = new frmEngineParams(engineParams);
             if (formEngineParams.ShowDialog() == DialogResult.OK)
             {
@@ -3060,8 +3053,8 @@ namespace ELNODOR.BRILELIN
 
         private void menuOpenConfig_Click(object sender, EventArgs e)
         {
-            string strMyDocumentsFolder;
-            strMyDocumentsFolder = Path.GetDirectoryName(Xml.GetTQAppXMLFileName());
+            string strAppDataFolder;
+            strAppDataFolder = Path.GetDirectoryName(Xml.GetTQAppXMLFileName());
             string strFileName;
             if (szConfigFileName == "")
             {
@@ -3074,7 +3067,7 @@ namespace ELNODOR.BRILELIN
             openFileDialog1.CheckFileExists = true;
             openFileDialog1.Filter = "Engine config files (*.ECA; *.DefaultECA)|*.ECA; *.DefaultECA";
             openFileDialog1.Title = "Select ECA100 Engine configuration file to load";
-            openFileDialog1.InitialDirectory = strMyDocumentsFolder;
+            openFileDialog1.InitialDirectory = strAppDataFolder;
             openFileDialog1.FileName = strFileName;
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {

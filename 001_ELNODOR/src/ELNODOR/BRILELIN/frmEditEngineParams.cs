@@ -407,7 +407,7 @@ namespace ELNODOR.BRILELIN
 
         private void AmpSettings_ValueChanged(object sender, EventArgs e)
         {
-            EngineParams.ChargeAmpSettings amp = engineParams.CalcualateAmpSettings((int)numPeakCylinderPressure.Value, (float)numSensitivity.Value);
+            EngineParams.ChargeAmpSettings amp = engineParams.CalculateAmpSettings((int)numPeakCylinderPressure.Value, (float)numSensitivity.Value);
             lblHundreds.Text = amp.hundreds;
             lblTens.Text = amp.tens;
             lblOnes.Text = amp.ones;

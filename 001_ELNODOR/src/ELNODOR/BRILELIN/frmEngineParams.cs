@@ -48,7 +48,7 @@ namespace ELNODOR.BRILELIN
             lblEngineBore.Text = engineParams.EngineBore.ToString();
             lblPeakCylinderPressure.Text = engineParams.PeakCylinderPressure.ToString();
             lblSensitivity.Text = engineParams.Sensitivity.ToString();
-            EngineParams.ChargeAmpSettings amp = engineParams.CalcualateAmpSettings(engineParams.PeakCylinderPressure, engineParams.Sensitivity);
+            EngineParams.ChargeAmpSettings amp = engineParams.CalculateAmpSettings(engineParams.PeakCylinderPressure, engineParams.Sensitivity);
             lblHundreds.Text = amp.hundreds;
             lblTens.Text = amp.tens;
             lblOnes.Text = amp.ones;
