@@ -31,7 +31,7 @@ namespace GiveEveryonePermission
         if ( !Directory.Exists( path ) )
           Directory.CreateDirectory( path );
         
-        var directoryInfo = Directory.GetAccessControl( path );
+        var directorySecurity = Directory.GetAccessControl( path );
         var everyoneSID = new SecurityIdentifier( WellKnownSidType.WorldSid, null );
 
         const FileSystemRights rights = FileSystemRights.Read | FileSystemRights.Write | FileSystemRights.Modify | FileSystemRights.ListDirectory |
@@ -42,8 +42,8 @@ namespace GiveEveryonePermission
         const InheritanceFlags inheritanceFlags = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
         var accessRule = new FileSystemAccessRule( everyoneSID, rights, inheritanceFlags, PropagationFlags.None, AccessControlType.Allow );
 
-        directoryInfo.AddAccessRule( accessRule );
-        Directory.SetAccessControl( path, directoryInfo );
+        directorySecurity.AddAccessRule( accessRule );
+        Directory.SetAccessControl( path, directorySecurity );
 
         return (int)ExitCode.Success;
       }
